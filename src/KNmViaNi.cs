@@ -126,21 +126,21 @@ namespace KNmViaNiBD
 
         public object AS_DataRequest(string ProviderName, object Data)
         {
-            object[] data;
-            // Anything other than DBNull must already be an object[], or the cast throws
-            // InvalidCastException. That exception is reported through the general catch block
-            // below. A DBNull becomes the single-element array { "" }.
-            if (!(Data is DBNull))
-            {
-                data = (object[])Data;
-            }
-            else
-            {
-                data = new object[1];
-                data[0] = "";
-            }
+            object[] data = null;
             try
             {
+                // Anything other than DBNull must already be an object[], or the cast throws
+                // InvalidCastException. That exception is reported through the general catch block
+                // below. A DBNull becomes the single-element array { "" }.
+                if (!(Data is DBNull))
+                {
+                    data = (object[])Data;
+                }
+                else
+                {
+                    data = new object[1];
+                    data[0] = "";
+                }
                 return com.AS_DataRequest(ProviderName, data);
             }
             catch (FaultException ex)
@@ -300,19 +300,19 @@ namespace KNmViaNiBD
         public int Generic(object pDataIN, out object pDataOUT)
         {
             object[] pDataIn;
-            // A DBNull input is sent as { "" }, so the service always receives an array with at
-            // least one element.
-            if (pDataIN is DBNull)
-            {
-                pDataIn = new object[1];
-                pDataIn[0] = "";
-            }
-            else
-            {
-                pDataIn = (object[])pDataIN;
-            }
             try
             {
+                // A DBNull input is sent as { "" }, so the service always receives an array with at
+                // least one element.
+                if (pDataIN is DBNull)
+                {
+                    pDataIn = new object[1];
+                    pDataIn[0] = "";
+                }
+                else
+                {
+                    pDataIn = (object[])pDataIN;
+                }
                 object[] pDataOut;
                 int result = com.Generic(pDataIn, out pDataOut);
                 pDataOUT = pDataOut;
