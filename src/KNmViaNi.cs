@@ -54,13 +54,11 @@ namespace KNmViaNiBD
                     return DBNull.Value;
                 return AASApplyUpdates;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
+                // The server may have applied the delta before the time-out, so it is not sent again.
                 InicializaServer();
-                object AASApplyUpdates = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (AASApplyUpdates == null)
-                    return DBNull.Value;
-                return AASApplyUpdates;
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -490,15 +488,11 @@ namespace KNmViaNiBD
                 return result;
             }
 
-            catch (TimeoutException)
+            catch (TimeoutException te)
             {
+                // The server may have run the statement before the time-out, so it is not sent again.
                 InicializaServer();
-                object[] pDataIn = (object[])pDataIN;
-                object[] pDataOut;
-                int result = com.EjecutarSQL(pDataIn, out pDataOut, out pStError);
-                pDataOUT = pDataOut;
-                return result;
-
+                throw new COMException(te.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {
@@ -521,9 +515,9 @@ namespace KNmViaNiBD
         {
             Set_Appserver(g_valueA, g_valueB);
             // A login result of 1 is treated as failure and raised as a COM error carrying the
-            // server's text. ProgramLogin returns 0 on a connection error or timeout rather than
-            // throwing, so this check does not raise in those cases.
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            // server's text. ProgramLogin returns 0 with the answer 0 on a connection error or
+            // timeout rather than throwing, so that answer is raised with the error's text too.
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
             {
                 throw new COMException(g_Txterror);
             }
@@ -533,9 +527,11 @@ namespace KNmViaNiBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Every call replaces the channel, and the previous channel is not closed here. The
+            // Every call replaces the channel, and the previous channel is aborted here. The
             // contract requires a session, so server state set by ProgramLogin or AsignaEmpresa
             // belongs to this channel only.
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = (new ServiceWrapper<IKNmViaNiWCF>(valueA, valueB)).Channel;
         }
 

@@ -181,8 +181,16 @@ namespace KNmViaNiBD.Tests
             Assert.Null(client.AS_GetRecords("P", -1, out count, 0, "", ref parameters, ref ownerData));
             Assert.Equal(0, count);
 
+            // A write that times out is not sent again, but the channel is rebuilt for the next call.
+            RestartServer();
+            COMException timedOut = Assert.Throws<COMException>(() => client.AS_ApplyUpdates("P", "delta", 0, out count, ref ownerData));
+            Assert.StartsWith("System.TimeoutException", timedOut.Message);
+            Assert.Null(client.AS_GetRecords("P", -1, out count, 0, "", ref parameters, ref ownerData));
+
             client.AsignaEmpresa(new object[] { "ACME" });
             RestartServer();
+            timedOut = Assert.Throws<COMException>(() => client.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
+            Assert.StartsWith("System.TimeoutException", timedOut.Message);
             Assert.Equal(0, client.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
             Assert.Equal(new object[] { "ana@: SELECT 1" }, dataOut);
 
