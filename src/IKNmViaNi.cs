@@ -17,7 +17,7 @@ namespace KNmViaNiBD
         /// Must be called before any other member, because every call goes through the channel
         /// created here.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();

@@ -21,8 +21,8 @@ namespace KNmViaNiBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         /// <summary>
         /// This is the user-facing text for an expired session or a lost connection, added after
@@ -513,7 +513,7 @@ namespace KNmViaNiBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // A login result of 1 is treated as failure and raised as a COM error carrying the
             // server's text. ProgramLogin returns 0 with the answer 0 on a connection error or
             // timeout rather than throwing, so that answer is raised with the error's text too.
@@ -523,16 +523,16 @@ namespace KNmViaNiBD
             }
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             // Every call replaces the channel, and the previous channel is aborted here. The
             // contract requires a session, so server state set by ProgramLogin or AsignaEmpresa
             // belongs to this channel only.
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com = (new ServiceWrapper<IKNmViaNiWCF>(valueA, valueB)).Channel;
+            com = (new ServiceWrapper<IKNmViaNiWCF>(host, port)).Channel;
         }
 
         /// <summary>
