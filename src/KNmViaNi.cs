@@ -35,12 +35,12 @@ namespace KNmViaNiBD
         {
             try
             {
-                object AASApplyUpdates = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result is turned into DBNull.Value, so the COM caller receives an empty
                 // variant instead of nothing.
-                if (AASApplyUpdates == null)
+                if (result == null)
                     return DBNull.Value;
-                return AASApplyUpdates;
+                return result;
             }
             catch (FaultException ex)
             {
@@ -49,10 +49,10 @@ namespace KNmViaNiBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object AASApplyUpdates = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (AASApplyUpdates == null)
+                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (result == null)
                     return DBNull.Value;
-                return AASApplyUpdates;
+                return result;
             }
             catch (TimeoutException ex)
             {
@@ -92,11 +92,11 @@ namespace KNmViaNiBD
             }
             try
             {
-                object AASGetRecords = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pParam, ref OwnerData);
+                object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pParam, ref OwnerData);
                 // The caller's Params is always reset to "" after a call that succeeds. Parameter
                 // values changed by the server are not passed back to the caller.
                 Params = "";
-                return AASGetRecords;
+                return result;
             }
             catch (FaultException ex)
             {
@@ -105,16 +105,16 @@ namespace KNmViaNiBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object AASGetRecords = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pParam, ref OwnerData);
+                object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pParam, ref OwnerData);
                 Params = "";
-                return AASGetRecords;
+                return result;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                object AASGetRecords = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pParam, ref OwnerData);
+                object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pParam, ref OwnerData);
                 Params = "";
-                return AASGetRecords;
+                return result;
             }
             catch (Exception ex)
             {
