@@ -81,7 +81,7 @@ namespace KNmViaNiBD
                 Params = "";
             }
             object[] pParam;
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
             {
                 pParam = (object[])Params;
             }
@@ -417,8 +417,7 @@ namespace KNmViaNiBD
             try
             {
                 object[] pDataIn = (object[])pDataIN;
-                int result = com.GenerarRMT(pDataIn);
-                return result;
+                return com.GenerarRMT(pDataIn);
             }
             catch (FaultException ex)
             {
@@ -501,7 +500,6 @@ namespace KNmViaNiBD
         }
 
         public KNmViaNi()
-            : base()
         {
         }
 
@@ -532,7 +530,7 @@ namespace KNmViaNiBD
             // belongs to this channel only.
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com = (new ServiceWrapper<IKNmViaNiWCF>(host, port)).Channel;
+            com = new ServiceWrapper<IKNmViaNiWCF>(host, port).Channel;
         }
 
         /// <summary>
@@ -549,15 +547,15 @@ namespace KNmViaNiBD
         {
             // A faulted channel can only be aborted, because Close on a faulted channel throws.
             // Any other state is closed normally.
-            if ((com != null))
+            if (com != null)
             {
-                if (((IClientChannel)(com)).State == CommunicationState.Faulted)
+                if (((IClientChannel)com).State == CommunicationState.Faulted)
                 {
-                    ((IClientChannel)(com)).Abort();
+                    ((IClientChannel)com).Abort();
                 }
                 else
                 {
-                    ((IClientChannel)(com)).Close();
+                    ((IClientChannel)com).Close();
                 }
             }
         }
