@@ -534,7 +534,7 @@ namespace KNmViaNiBD
         }
 
         /// <summary>
-        /// This handler is empty and is not subscribed anywhere in the code shown.
+        /// This handler is empty and is not subscribed anywhere.
         /// </summary>
         private void OnChannelFaulted(object sender, EventArgs e)
         {
